@@ -494,7 +494,7 @@ namespace Images2PDF.Console
                             // The loaded settings replace the defaults entirely, so any values set
                             // by earlier switches would be lost. v, i and e do not touch these
                             // settings, so they are unaffected.
-                            images2PDFSettingsData = interimImages2PDFSettings.images2PDFSettingsData;
+                            images2PDFSettingsData = interimImages2PDFSettings.Images2PDFSettingsData;
                         }
                     }
                     else
@@ -533,28 +533,28 @@ namespace Images2PDF.Console
                     switch (strValue[0].ToUpper())
                     {
                         case "ORIGINAL":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.Original;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.Original;
                             break;
                         case "A1":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A1;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A1;
                             break;
                         case "A2":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A2;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A2;
                             break;
                         case "A3":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A3;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A3;
                             break;
                         case "A4":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A4;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A4;
                             break;
                         case "A5":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A5;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A5;
                             break;
                         case "A6":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.A6;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A6;
                             break;
                         case "LETTER":
-                            images2PDFSettingsData.imageSettings.paperSize = PaperSize.Letter;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.Letter;
                             break;
                         default:
                             Status(null, new ProgressEventArgs(-2, 0,
@@ -593,10 +593,10 @@ namespace Images2PDF.Console
                     switch (strValue[0].ToUpper())
                     {
                         case "PORTRAIT":
-                            images2PDFSettingsData.imageSettings.paperOrientation = PaperOrientation.Portrait;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation = PaperOrientation.Portrait;
                             break;
                         case "LANDSCAPE":
-                            images2PDFSettingsData.imageSettings.paperOrientation = PaperOrientation.Landscape;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation = PaperOrientation.Landscape;
                             break;
                         default:
                             Status(null, new ProgressEventArgs(-2, 0,
@@ -633,40 +633,40 @@ namespace Images2PDF.Console
                 {
                     // TryParse writes directly into the border fields, so a failed parse leaves 0
                     // in that field. The failure is still reported.
-                    if (!float.TryParse(strValue[0], out images2PDFSettingsData.imageSettings.borders.left))
+                    if (!float.TryParse(strValue[0], out images2PDFSettingsData.ImportSettings.ImageSettings.Borders.left))
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            string.Format(strOnlyNumbersForValue, strValue[0])));
+                            string.Format(strOnlyNumbersForValue, key, strValue[0])));
 
                         isError = true;
                     }
 
-                    if (!float.TryParse(strValue[1], out images2PDFSettingsData.imageSettings.borders.top))
+                    if (!float.TryParse(strValue[1], out images2PDFSettingsData.ImportSettings.ImageSettings.Borders.top))
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            string.Format(strOnlyNumbersForValue, strValue[1])));
+                            string.Format(strOnlyNumbersForValue, key, strValue[1])));
 
                         isError = true;
                     }
 
-                    if (!float.TryParse(strValue[2], out images2PDFSettingsData.imageSettings.borders.right))
+                    if (!float.TryParse(strValue[2], out images2PDFSettingsData.ImportSettings.ImageSettings.Borders.right))
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            string.Format(strOnlyNumbersForValue, strValue[2])));
+                            string.Format(strOnlyNumbersForValue, key, strValue[2])));
 
                         isError = true;
                     }
 
-                    if (!float.TryParse(strValue[3], out images2PDFSettingsData.imageSettings.borders.bottom))
+                    if (!float.TryParse(strValue[3], out images2PDFSettingsData.ImportSettings.ImageSettings.Borders.bottom))
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            string.Format(strOnlyNumbersForValue, strValue[3])));
+                            string.Format(strOnlyNumbersForValue, key, strValue[3])));
 
                         isError = true;
                     }
                     // Borders are switched on whenever four values are given, even if some of them
                     // failed to parse.
-                    images2PDFSettingsData.imageSettings.useBorders = true;
+                    images2PDFSettingsData.ImportSettings.ImageSettings.useBorders = true;
                 }
             }
 
@@ -697,13 +697,13 @@ namespace Images2PDF.Console
                     switch (strValue[0].ToUpper())
                     {
                         case "NO":
-                            images2PDFSettingsData.imageSettings.cutLines = CutLines.No;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.cutLines = CutLines.No;
                             break;
                         case "SHORT":
-                            images2PDFSettingsData.imageSettings.cutLines = CutLines.Short;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.cutLines = CutLines.Short;
                             break;
                         case "LONG":
-                            images2PDFSettingsData.imageSettings.cutLines = CutLines.Long;
+                            images2PDFSettingsData.ImportSettings.ImageSettings.cutLines = CutLines.Long;
                             break;
                         default:
                             Status(null, new ProgressEventArgs(-2, 0,
@@ -738,7 +738,7 @@ namespace Images2PDF.Console
                 }
                 else
                 {
-                    images2PDFSettingsData.pdfSettings.title = strValue[0];
+                    images2PDFSettingsData.ExportSettings.PDFSettings.title = strValue[0];
                 }
             }
 
@@ -765,7 +765,7 @@ namespace Images2PDF.Console
                 }
                 else
                 {
-                    images2PDFSettingsData.pdfSettings.author = strValue[0];
+                    images2PDFSettingsData.ExportSettings.PDFSettings.author = strValue[0];
                 }
             }
 
@@ -792,7 +792,7 @@ namespace Images2PDF.Console
                 }
                 else
                 {
-                    images2PDFSettingsData.pdfSettings.subject = strValue[0];
+                    images2PDFSettingsData.ExportSettings.PDFSettings.subject = strValue[0];
                 }
             }
 
@@ -819,7 +819,7 @@ namespace Images2PDF.Console
                 }
                 else
                 {
-                    images2PDFSettingsData.pdfSettings.keywords = strValue[0];
+                    images2PDFSettingsData.ExportSettings.PDFSettings.keywords = strValue[0];
                 }
             }
 
@@ -858,7 +858,7 @@ namespace Images2PDF.Console
 
                             isError = true;
                         }
-                        images2PDFSettingsData.pdfSettings.jpegQualityFactor = interimValue;
+                        images2PDFSettingsData.ExportSettings.PDFSettings.jpegQualityFactor = interimValue;
                     }
                     else
                     {
@@ -881,7 +881,7 @@ namespace Images2PDF.Console
                 // are, so they get recompressed.
                 if (strValue == null)
                 {
-                    images2PDFSettingsData.pdfSettings.jpegLeaveAsOriginal = false;
+                    images2PDFSettingsData.ExportSettings.PDFSettings.jpegLeaveAsOriginal = false;
                 }
                 else
                 {
@@ -927,8 +927,8 @@ namespace Images2PDF.Console
 
                             isError = true;
                         }
-                        images2PDFSettingsData.pdfSettings.reduceImageSize = true;
-                        images2PDFSettingsData.pdfSettings.reduceImageSizePercentage = interimValue;
+                        images2PDFSettingsData.ExportSettings.PDFSettings.reduceImageSize = true;
+                        images2PDFSettingsData.ExportSettings.PDFSettings.reduceImageSizePercentage = interimValue;
                     }
                     else
                     {
@@ -951,7 +951,7 @@ namespace Images2PDF.Console
                 // file after a successful run.
                 if (strValue == null)
                 {
-                    images2PDFSettingsData.miscellaneous.startPDFReaderAfterExport = true;
+                    images2PDFSettingsData.Miscellaneous.startPDFReaderAfterExport = true;
                 }
                 else
                 {
@@ -1198,13 +1198,13 @@ namespace Images2PDF.Console
                         // even if it has several pages.
                         Image image = new Image();
                         image.fileName = name;
-                        image.paperSize = images2PDFSettingsData.imageSettings.paperSize;
-                        image.paperOrientation = images2PDFSettingsData.imageSettings.paperOrientation;
+                        image.paperSize = images2PDFSettingsData.ImportSettings.ImageSettings.paperSize;
+                        image.paperOrientation = images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation;
 
-                        image.useBorders = images2PDFSettingsData.imageSettings.useBorders;
-                        image.borders = images2PDFSettingsData.imageSettings.borders;
+                        image.useBorders = images2PDFSettingsData.ImportSettings.ImageSettings.useBorders;
+                        image.borders = images2PDFSettingsData.ImportSettings.ImageSettings.Borders;
 
-                        image.cutLines = images2PDFSettingsData.imageSettings.cutLines;
+                        image.cutLines = images2PDFSettingsData.ImportSettings.ImageSettings.cutLines;
 
                         images.Add(image);
 
@@ -1237,14 +1237,14 @@ namespace Images2PDF.Console
                                     // Page settings stored in the list are replaced by the current
                                     // ones, so the command line and settings file always take
                                     // effect.
-                                    interimImage.paperSize = images2PDFSettingsData.imageSettings.paperSize;
-                                    interimImage.paperOrientation = images2PDFSettingsData.imageSettings.paperOrientation;
+                                    interimImage.paperSize = images2PDFSettingsData.ImportSettings.ImageSettings.paperSize;
+                                    interimImage.paperOrientation = images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation;
 
-                                    interimImage.useBorders = images2PDFSettingsData.imageSettings.useBorders;
-                                    interimImage.borders = images2PDFSettingsData.imageSettings.borders;
+                                    interimImage.useBorders = images2PDFSettingsData.ImportSettings.ImageSettings.useBorders;
+                                    interimImage.borders = images2PDFSettingsData.ImportSettings.ImageSettings.Borders;
 
                                     interimImage.cutLines =
-                                        images2PDFSettingsData.imageSettings.cutLines;
+                                        images2PDFSettingsData.ImportSettings.ImageSettings.cutLines;
 
                                     images.Add(interimImage);
 
@@ -1311,13 +1311,13 @@ namespace Images2PDF.Console
                             image.framesCount = framesCount;
                             image.frameIndex = i;
 
-                            image.paperSize = images2PDFSettingsData.imageSettings.paperSize;
-                            image.paperOrientation = images2PDFSettingsData.imageSettings.paperOrientation;
+                            image.paperSize = images2PDFSettingsData.ImportSettings.ImageSettings.paperSize;
+                            image.paperOrientation = images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation;
 
-                            image.useBorders = images2PDFSettingsData.imageSettings.useBorders;
-                            image.borders = images2PDFSettingsData.imageSettings.borders;
+                            image.useBorders = images2PDFSettingsData.ImportSettings.ImageSettings.useBorders;
+                            image.borders = images2PDFSettingsData.ImportSettings.ImageSettings.Borders;
 
-                            image.cutLines = images2PDFSettingsData.imageSettings.cutLines;
+                            image.cutLines = images2PDFSettingsData.ImportSettings.ImageSettings.cutLines;
 
                             images.Add(image);
 
@@ -1363,7 +1363,7 @@ namespace Images2PDF.Console
 
 
             // Set values.
-            images2PDFSettingsData.miscellaneous.startPDFReaderAfterExport = false;
+            images2PDFSettingsData.Miscellaneous.startPDFReaderAfterExport = false;
 
 
             // Check parameters.
@@ -1456,11 +1456,11 @@ namespace Images2PDF.Console
                     string.Format(strFound, images.Count, fileCounter)));
             }
 
-            convert.ConvertImages2PDF(images, images2PDFSettingsData.pdfSettings, exportFile);
+            convert.ConvertImages2PDF(images, images2PDFSettingsData.ExportSettings.PDFSettings, exportFile);
 
             if (convertingResult)
             {
-                if (images2PDFSettingsData.miscellaneous.startPDFReaderAfterExport)
+                if (images2PDFSettingsData.Miscellaneous.startPDFReaderAfterExport)
                 {
                     if (File.Exists(exportFile))
                         Process.Start(exportFile);

@@ -492,7 +492,7 @@ namespace taldario.Images2PDF
                         case "A6": images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.A6; break;
                         case "LETTER": images2PDFSettingsData.ImportSettings.ImageSettings.paperSize = PaperSize.Letter; break;
                         default:
-                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "paper size", paramName)));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "paper size", values[0])));
 
                             isParameterError = true;
                             break;
@@ -529,7 +529,7 @@ namespace taldario.Images2PDF
                         case "PORTRAIT": images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation = PaperOrientation.Portrait; break;
                         case "LANDSCAPE": images2PDFSettingsData.ImportSettings.ImageSettings.paperOrientation = PaperOrientation.Landscape; break;
                         default:
-                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "paper orientation", paramName)));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "paper orientation", values[0])));
 
                             isParameterError = true;
                             break;
@@ -570,7 +570,7 @@ namespace taldario.Images2PDF
                         case "TWOPAGELEFT": images2PDFSettingsData.ExportSettings.PDFSettings.pageLayout = PageLayout.TwoPageLeft; break;
                         case "TWOPAGERIGHT": images2PDFSettingsData.ExportSettings.PDFSettings.pageLayout = PageLayout.TwoPageRight; break;
                         default:
-                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "page layout", paramName)));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "page layout", values[0])));
 
                             isParameterError = true;
                             break;
@@ -611,7 +611,7 @@ namespace taldario.Images2PDF
                         case "USEOC": images2PDFSettingsData.ExportSettings.PDFSettings.pageMode = PageMode.UseOC; break;
                         case "USEATTACHMENTS": images2PDFSettingsData.ExportSettings.PDFSettings.pageMode = PageMode.UseAttachments; break;
                         default:
-                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "page mode", paramName)));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "page mode", values[0])));
 
                             isParameterError = true;
                             break;
@@ -642,8 +642,7 @@ namespace taldario.Images2PDF
                 else
                 {
                     // Each border value starts from the current setting only because TryParse
-                    // needs an out target; the parsed numbers go into locals and are not written
-                    // back to Borders here. Only useBorders changes.
+                    // needs an out target; the parsed numbers are written back to Borders below.
                     float left = images2PDFSettingsData.ImportSettings.ImageSettings.Borders.left;
 
                     if (!float.TryParse(values[0], out left))
@@ -679,6 +678,11 @@ namespace taldario.Images2PDF
 
                         isParameterError = true;
                     }
+
+                    images2PDFSettingsData.ImportSettings.ImageSettings.Borders.left = left;
+                    images2PDFSettingsData.ImportSettings.ImageSettings.Borders.top = top;
+                    images2PDFSettingsData.ImportSettings.ImageSettings.Borders.right = right;
+                    images2PDFSettingsData.ImportSettings.ImageSettings.Borders.bottom = bottom;
 
                     // Borders are switched on even when one of the four numbers failed to parse;
                     // that case has already flagged an error, so the run stops.
@@ -716,7 +720,7 @@ namespace taldario.Images2PDF
                         case "SHORT": images2PDFSettingsData.ImportSettings.ImageSettings.cutLines = CutLines.Short; break;
                         case "LONG": images2PDFSettingsData.ImportSettings.ImageSettings.cutLines = CutLines.Long; break;
                         default:
-                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "cut-lines", paramName)));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valueNotInPermittedRangeMessage, "cut-lines", values[0])));
 
                             isParameterError = true;
                             break;
@@ -1090,8 +1094,8 @@ namespace taldario.Images2PDF
 
         /// <summary>
         /// Checks that every /i entry, literal or wildcard, matches at least one file with an
-        /// accepted extension that Tools.IsValidImage accepts. It stops at the first failure and
-        /// reports it.
+        /// accepted extension, and that Tools.IsValidImage accepts each image file among them. It
+        /// stops at the first failure and reports it.
         /// </summary>
         private static bool CheckImportFiles()
         {
@@ -1134,7 +1138,7 @@ namespace taldario.Images2PDF
                             return false;
                         }
 
-                        if (!Tools.IsValidImage(file))
+                        if (Path.GetExtension(file).ToUpperInvariant() != ".IMAGES2PDF" && !Tools.IsValidImage(file))
                         {
                             Status(null, new ProgressEventArgs(-2, 0, String.Format(imageNotValidMessage, file)));
 
@@ -1427,9 +1431,12 @@ namespace taldario.Images2PDF
                 else // *,?, exist not
                 {
                     // Path.GetDirectoryName returns an empty string for a bare pattern such as
-                    // *.jpg, which GetFiles rejects; CheckImportFiles has replaced the empty part
-                    // with the working directory, but this call does not.
-                    string[] files = Directory.GetFiles(Path.GetDirectoryName(importFile), Path.GetFileName(importFile));
+                    // *.jpg, so the working directory is searched instead, as in CheckImportFiles.
+                    string dirName = Path.GetDirectoryName(importFile);
+
+                    if (dirName.Length == 0) dirName = Directory.GetCurrentDirectory();
+
+                    string[] files = Directory.GetFiles(dirName, Path.GetFileName(importFile));
 
                     foreach (string file in files)
                     {
