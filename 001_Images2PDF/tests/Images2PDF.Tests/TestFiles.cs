@@ -94,6 +94,15 @@ namespace Images2PDF.Tests
         }
 
         /// <summary>
+        /// Writes l.images2pdf naming the files; m.gif stands for its frame 2.
+        /// </summary>
+        public static void WriteList(string folder, params string[] files)
+        {
+            File.WriteAllText(Path.Combine(folder, "l.images2pdf"), "<Images2PDF version=\"1.0\">" + string.Concat(files.Select(file =>
+                "<Image><fileName>" + file + "</fileName>" + (file == "m.gif" ? "<framesCount>3</framesCount><frameIndex>2</frameIndex>" : "") + "</Image>")) + "</Images2PDF>");
+        }
+
+        /// <summary>
         /// Runs a program in the folder and returns all it printed, standard error too.
         /// </summary>
         public static string Run(string program, string folder, params string[] args)
@@ -124,7 +133,17 @@ namespace Images2PDF.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
+            // As the README's start commands: export paths may use backslashes.
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
+        }
+
+        /// <summary>
+        /// The content stream of a page as text.
+        /// </summary>
+        public static string PageContent(PdfDocument document, int index)
+        {
+            return string.Concat(document.Pages[index].Contents.Elements.Select(item => System.Text.Encoding.ASCII.GetString(((PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)item).Value).Stream.UnfilteredValue)));
         }
 
         public static PdfDocument ReadPdf(string path)

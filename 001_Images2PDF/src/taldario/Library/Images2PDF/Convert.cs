@@ -129,7 +129,12 @@ namespace taldario.Images2PDF
 
                 try
                 {
-                    using (stream) document.Save(stream);
+                    using (stream)
+                    {
+                        document.Save(stream);
+
+                        exportFileSize = stream.Length;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -140,8 +145,6 @@ namespace taldario.Images2PDF
 
                     return;
                 }
-
-                exportFileSize = new FileInfo(exportFile).Length;
             }
         }
 
