@@ -103,7 +103,9 @@ namespace Images2PDF.Tests
             using (PdfDocument document = ReadPdf(Path.Combine(folder, "out.pdf")))
             {
                 Assert.Equal("T A S K", string.Join(" ", document.Info.Title, document.Info.Author, document.Info.Subject, document.Info.Keywords));
+                // Half the pixels at the same size on the page.
                 Assert.Equal(20, Images(document)[0].Elements.GetInteger("/Width"));
+                Assert.Equal("30x22.5", PageSize(document, 0));
                 Assert.NotEqual(File.ReadAllBytes(Path.Combine(folder, "a.jpg")), Images(document)[0].Stream.Value);
                 Assert.Equal(layoutAndMode ? PdfPageLayout.TwoPageLeft : PdfPageLayout.SinglePage, document.PageLayout);
                 Assert.Equal(layoutAndMode ? PdfPageMode.FullScreen : PdfPageMode.UseNone, document.PageMode);
