@@ -200,7 +200,8 @@ namespace Images2PDF.Tests
             using (System.Diagnostics.Process process = Start("script", folder, "-qfec \"" + command + "\" /dev/null"))
             {
                 string output = "";
-                while (!output.Contains("Convert image")) output += (char)process.StandardOutput.Read();
+                int c;
+                while (!output.Contains("Convert image") && (c = process.StandardOutput.Read()) >= 0) output += (char)c;
                 process.StandardInput.Write("\x03");
                 process.StandardInput.Flush();
                 output += process.StandardOutput.ReadToEnd();
