@@ -138,13 +138,6 @@ namespace Images2PDF.Tests
         {
             Assert.True(Math.Abs(expected.R - actual.R) + Math.Abs(expected.G - actual.G) + Math.Abs(expected.B - actual.B) < 30, expected + " != " + actual);
         }
-
-        internal static string ConvertToPdf(List<Page> images, PDFSettings settings, Converter converter = null)
-        {
-            string pdf = Path.Combine(Path.GetDirectoryName(images[0].fileName), "lib.pdf");
-            (converter ?? new Converter()).ConvertImages2PDF(images, settings, pdf);
-            return pdf;
-        }
     }
 
     public class ConvertTests
@@ -167,7 +160,7 @@ namespace Images2PDF.Tests
         [Fact]
         public void ImageIsFittedAndCentredInsideTheBorders()
         {
-            string pdf = ImageReadingTests.ConvertToPdf(new List<Page> { A(PaperSize.A6), A(PaperSize.Letter, PaperOrientation.Landscape), A(PaperSize.Original) }, new PDFSettings(), converter);
+            string pdf = ConvertToPdf(new List<Page> { A(PaperSize.A6), A(PaperSize.Letter, PaperOrientation.Landscape), A(PaperSize.Original) }, new PDFSettings(), converter);
 
             using (PdfDocument document = ReadPdf(pdf))
             {
@@ -183,7 +176,7 @@ namespace Images2PDF.Tests
         [Fact]
         public void LongCutLinesCrossThePageAndShortOnesStayInTheBorder()
         {
-            string pdf = ImageReadingTests.ConvertToPdf(new List<Page> { A(PaperSize.A6, cutLines: CutLines.Long), A(PaperSize.A6, cutLines: CutLines.Short) }, new PDFSettings());
+            string pdf = ConvertToPdf(new List<Page> { A(PaperSize.A6, cutLines: CutLines.Long), A(PaperSize.A6, cutLines: CutLines.Short) }, new PDFSettings());
 
             using (PdfDocument document = ReadPdf(pdf))
             {
@@ -197,7 +190,7 @@ namespace Images2PDF.Tests
         [Fact]
         public void SizesCountDistinctFilesAndTheWrittenPdf()
         {
-            string pdf = ImageReadingTests.ConvertToPdf(new List<Page> { A(PaperSize.A6), A(PaperSize.A5), new Page { fileName = Path.Combine(folder, "b.png") } }, new PDFSettings(), converter);
+            string pdf = ConvertToPdf(new List<Page> { A(PaperSize.A6), A(PaperSize.A5), new Page { fileName = Path.Combine(folder, "b.png") } }, new PDFSettings(), converter);
 
             Assert.Equal(new FileInfo(Path.Combine(folder, "a.jpg")).Length + new FileInfo(Path.Combine(folder, "b.png")).Length, converter.importFilesSize);
             Assert.Equal(new FileInfo(pdf).Length, converter.exportFileSize);
@@ -208,7 +201,7 @@ namespace Images2PDF.Tests
         {
             converter.stopConverting = true;
 
-            string pdf = ImageReadingTests.ConvertToPdf(new List<Page> { A(PaperSize.A6) }, new PDFSettings(), converter);
+            string pdf = ConvertToPdf(new List<Page> { A(PaperSize.A6) }, new PDFSettings(), converter);
 
             Assert.Equal(-1, Assert.Single(events).CurrentStep);
             Assert.False(File.Exists(pdf));
@@ -219,7 +212,7 @@ namespace Images2PDF.Tests
         {
             File.WriteAllText(Path.Combine(folder, "bad.png"), "no image");
 
-            string pdf = ImageReadingTests.ConvertToPdf(new List<Page> { A(PaperSize.A6), new Page { fileName = Path.Combine(folder, "bad.png") } }, new PDFSettings(), converter);
+            string pdf = ConvertToPdf(new List<Page> { A(PaperSize.A6), new Page { fileName = Path.Combine(folder, "bad.png") } }, new PDFSettings(), converter);
 
             Assert.Equal(-2, events.Last().CurrentStep);
             Assert.Contains("bad.png\" could not be converted", events.Last().Description);

@@ -152,6 +152,16 @@ namespace Images2PDF.Tests
         }
 
         /// <summary>
+        /// Converts the images with the library into lib.pdf beside the first one.
+        /// </summary>
+        public static string ConvertToPdf(List<taldario.Images2PDF.Image> images, taldario.Images2PDF.PDFSettings settings, taldario.Images2PDF.Convert converter = null)
+        {
+            string pdf = Path.Combine(Path.GetDirectoryName(images[0].fileName), "lib.pdf");
+            (converter ?? new taldario.Images2PDF.Convert()).ConvertImages2PDF(images, settings, pdf);
+            return pdf;
+        }
+
+        /// <summary>
         /// Width x height of a page in points, rounded to 0.1.
         /// </summary>
         public static string PageSize(PdfDocument document, int index)
