@@ -257,6 +257,8 @@ namespace Images2PDF.Console
                 "The parameter \"{0}\" needs a value.";
             string strJpegQuality =
                 "The value for parameter \"jq\" must between 0 and 100.";
+            string strImageSize =
+                "The value for parameter \"is\" must be greater than 0 and lower than 100.";
             string strNotPermitted =
                 "A value for parameter \"{0}\" is not permitted.";
             string strIncorrectPaperSize =
@@ -923,7 +925,7 @@ namespace Images2PDF.Console
                         if (interimValue <= 0 || interimValue >= 100)
                         {
                             Status(null, new ProgressEventArgs(-2, 0,
-                                strJpegQuality));
+                                strImageSize));
 
                             isError = true;
                         }
@@ -933,7 +935,7 @@ namespace Images2PDF.Console
                     else
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            strOnlyVValues));
+                            strImageSize));
 
                         isError = true;
                     }

@@ -345,7 +345,7 @@ namespace taldario.Images2PDF
                     }
                     else
                     {
-                        Status(null, new ProgressEventArgs(-2, 0, String.Format(valuesMessage, "v", "are 0, 1, 2")));
+                        Status(null, new ProgressEventArgs(-2, 0, String.Format(valuesMessage, "v", "0, 1, 2")));
 
                         isParameterError = true;
                     }
@@ -1019,7 +1019,7 @@ namespace taldario.Images2PDF
                         // would mean no change, is rejected.
                         if (isPercentage <= 0 || isPercentage >= 100)
                         {
-                            Status(null, new ProgressEventArgs(-2, 0, valuePermittedRangeMessage));
+                            Status(null, new ProgressEventArgs(-2, 0, String.Format(valuesMessage, paramName, "greater than 0 and lower than 100")));
 
                             isParameterError = true;
                         }
@@ -1029,7 +1029,7 @@ namespace taldario.Images2PDF
                     }
                     else
                     {
-                        Status(null, new ProgressEventArgs(-2, 0, String.Format(valuesMessage, "v", "are 0, 1, 2")));
+                        Status(null, new ProgressEventArgs(-2, 0, String.Format(valuesMessage, paramName, "greater than 0 and lower than 100")));
 
                         isParameterError = true;
                     }
