@@ -227,6 +227,7 @@ namespace Images2PDF.Tests
         [InlineData(Current, "The parameter \"bo\" needs 4 values.", "/bo", "1", "1")]
         [InlineData(Current, "A value for parameter \"jr\" is not permitted.", "/jr", "1")]
         [InlineData(Current, "Permitted values for parameter \"is\" are greater than 0 and lower than 100.", "/i", "a.jpg", "/e", "o.pdf", "/is", "150")]
+        [InlineData(Earlier, "The value for parameter \"jq\" must between 0 and 100.", "/i", "a.jpg", "/e", "o.pdf", "/jq", "x")]
         [InlineData(Earlier, "The value for parameter \"is\" must be greater than 0 and lower than 100.", "/i", "a.jpg", "/e", "o.pdf", "/is", "150")]
         [InlineData(Current, "Permitted values for parameter \"v\" are 0, 1, 2.", "/i", "a.jpg", "/e", "o.pdf", "/v", "x")]
         [InlineData(Current, "The file \"nope.jpg\" doesn't exist!", "/i", "nope.jpg", "/e", "o.pdf")]

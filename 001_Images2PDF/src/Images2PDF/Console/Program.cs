@@ -865,7 +865,7 @@ namespace Images2PDF.Console
                     else
                     {
                         Status(null, new ProgressEventArgs(-2, 0,
-                            strOnlyVValues));
+                            strJpegQuality));
 
                         isError = true;
                     }
