@@ -1361,8 +1361,6 @@ namespace taldario.Images2PDF
 						}
 
                         fileCounter++;
-
-                        Status(null, new ProgressEventArgs(0, 0, String.Format(addImageMessage, importFile)));
                     }
                     else
                     {
