@@ -35,8 +35,10 @@ namespace taldario.Controls.TabControl
             set
             {
                 // Null is stored as is. Otherwise the image is scaled once here, so OnPaint draws
-                // the stored copy at its own size.
+                // the stored copy at its own size. A scaled copy made by an earlier set is released.
+                Image oldImage = _image;
                 _image = (value == null) ? value : ScaleImage(value);
+                if ((oldImage != null) && (oldImage != value) && (DpiHelper.ScaleFactorX != 1)) oldImage.Dispose();
                 Invalidate(false);
             }
         }
@@ -138,9 +140,10 @@ namespace taldario.Controls.TabControl
                 backgroundcolour = InactiveColor;
             }
 
-            e.Graphics.FillRectangle(new SolidBrush(backgroundcolour),
-                                     0, 0,
-                                     Width, Height);
+            using (SolidBrush backgroundBrush = new SolidBrush(backgroundcolour))
+                e.Graphics.FillRectangle(backgroundBrush,
+                                         0, 0,
+                                         Width, Height);
 
             if (_image != null)
             {
@@ -153,39 +156,49 @@ namespace taldario.Controls.TabControl
                                             _image.Height);
                 e.Graphics.DrawImage(_image, r);
             }
-            StringFormat sf = new StringFormat();
-            sf.LineAlignment = StringAlignment.Center;
-            e.Graphics.DrawString(Text2, _font, new SolidBrush(Color.Black), new Rectangle(Height, 0, (Width - Height), Height), sf);
+            using (StringFormat sf = new StringFormat())
+            {
+                sf.LineAlignment = StringAlignment.Center;
+                e.Graphics.DrawString(Text2, _font, Brushes.Black, new Rectangle(Height, 0, (Width - Height), Height), sf);
+            }
 
             // Column 0 takes the parent's colour so it blends with the surroundings. Hover and
             // selection overdraw it below.
             if (Parent != null)
-                e.Graphics.DrawLine(new Pen(Parent.BackColor), 0, 0, 0, Height);
+                using (Pen parentPen = new Pen(Parent.BackColor))
+                    e.Graphics.DrawLine(parentPen, 0, 0, 0, Height);
 
-            Pen myPen = new Pen(BorderColor);
-            e.Graphics.DrawLine(myPen, 1, 0, 1, Height); //Vertical line
-            e.Graphics.DrawLine(myPen, 1, Height - 1, Width, Height - 1); //Horizontal line
-            // The right border is left out on the selected tab, so that side stays open.
-            if (!isSelected)
+            using (Pen myPen = new Pen(BorderColor))
             {
-                e.Graphics.DrawLine(myPen, Width - 1, 0, Width - 1, Height - 1); //Vertical Line 2
+                e.Graphics.DrawLine(myPen, 1, 0, 1, Height); //Vertical line
+                e.Graphics.DrawLine(myPen, 1, Height - 1, Width, Height - 1); //Horizontal line
+                // The right border is left out on the selected tab, so that side stays open.
+                if (!isSelected)
+                {
+                    e.Graphics.DrawLine(myPen, Width - 1, 0, Width - 1, Height - 1); //Vertical Line 2
+                }
             }
 
             if (isHovered || isSelected)
             {
                 // Semi-transparent red (alpha 160) over columns 0 and 1 marks a hovered or
                 // selected tab.
-                Pen myPenGreen = new Pen(Color.FromArgb(160, 208, 0, 0));
-                e.Graphics.DrawLine(myPenGreen, 0, 1, 0, Height - 2); //Side line on the left
-                e.Graphics.DrawLine(myPenGreen, 1, 0, 1, Height - 1); //Side line on the left (2)
+                using (Pen myPenGreen = new Pen(Color.FromArgb(160, 208, 0, 0)))
+                {
+                    e.Graphics.DrawLine(myPenGreen, 0, 1, 0, Height - 2); //Side line on the left
+                    e.Graphics.DrawLine(myPenGreen, 1, 0, 1, Height - 1); //Side line on the left (2)
+                }
             }
 
             if (this.Focused)
             {
-                Pen myFokusPen = new Pen(BackColor);
-                myFokusPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
-                // Inset 5 px on each side.
-                e.Graphics.DrawRectangle(myFokusPen, new Rectangle(5, 5, Width - 10, Height - 10));
+                // Drawn in the colour of the other state, so it stands out from the fill.
+                using (Pen myFokusPen = new Pen(isSelected ? InactiveColor : BackColor))
+                {
+                    myFokusPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
+                    // Inset 5 px on each side.
+                    e.Graphics.DrawRectangle(myFokusPen, new Rectangle(5, 5, Width - 10, Height - 10));
+                }
             }
         }
 
@@ -263,6 +276,11 @@ namespace taldario.Controls.TabControl
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            // The scaled copy of Image belongs to the button.
+            if (disposing && (_image != null) && (DpiHelper.ScaleFactorX != 1))
+            {
+                _image.Dispose();
             }
             base.Dispose(disposing);
         }
