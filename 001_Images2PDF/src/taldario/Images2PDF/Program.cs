@@ -252,31 +252,30 @@ namespace taldario.Images2PDF
 
             string paramName = "";
 
-            // Despite its name, this is the set of accepted switch names, none of them required;
-            // the values are unused.
-            Dictionary<string, string> mandatoryParameters = new Dictionary<string, string>();
-            mandatoryParameters.Add("?", "");
-            mandatoryParameters.Add("v", "");
-            mandatoryParameters.Add("i", "");
-            mandatoryParameters.Add("e", "");
-            mandatoryParameters.Add("s", "");
-            mandatoryParameters.Add("sr", "");
-            mandatoryParameters.Add("ps", "");
-            mandatoryParameters.Add("po", "");
-            mandatoryParameters.Add("pl", "");
-            mandatoryParameters.Add("pm", "");
-            mandatoryParameters.Add("bo", "");
-            mandatoryParameters.Add("cu", "");
-            mandatoryParameters.Add("r", "");
-            mandatoryParameters.Add("bc", "");
-            mandatoryParameters.Add("title", "");
-            mandatoryParameters.Add("author", "");
-            mandatoryParameters.Add("subject", "");
-            mandatoryParameters.Add("keywords", "");
-            mandatoryParameters.Add("jq", "");
-            mandatoryParameters.Add("jr", "");
-            mandatoryParameters.Add("io", "");
-            mandatoryParameters.Add("is", "");
+            // The accepted switch names, none of them required; the values are unused.
+            Dictionary<string, string> permittedParameters = new Dictionary<string, string>();
+            permittedParameters.Add("?", "");
+            permittedParameters.Add("v", "");
+            permittedParameters.Add("i", "");
+            permittedParameters.Add("e", "");
+            permittedParameters.Add("s", "");
+            permittedParameters.Add("sr", "");
+            permittedParameters.Add("ps", "");
+            permittedParameters.Add("po", "");
+            permittedParameters.Add("pl", "");
+            permittedParameters.Add("pm", "");
+            permittedParameters.Add("bo", "");
+            permittedParameters.Add("cu", "");
+            permittedParameters.Add("r", "");
+            permittedParameters.Add("bc", "");
+            permittedParameters.Add("title", "");
+            permittedParameters.Add("author", "");
+            permittedParameters.Add("subject", "");
+            permittedParameters.Add("keywords", "");
+            permittedParameters.Add("jq", "");
+            permittedParameters.Add("jr", "");
+            permittedParameters.Add("io", "");
+            permittedParameters.Add("is", "");
 
             Dictionary<String, List<String>> parameters = taldario.Tools.CommandLineParser.ParseCommandLine(args, true, true);
 
@@ -294,7 +293,7 @@ namespace taldario.Images2PDF
 
             foreach (KeyValuePair<string, List<string>> pair in parameters)
             {
-                if (!mandatoryParameters.ContainsKey(pair.Key))
+                if (!permittedParameters.ContainsKey(pair.Key))
                 {
                     // An empty key means text appeared before any switch.
                     if (pair.Key == "")
@@ -1171,7 +1170,7 @@ namespace taldario.Images2PDF
         private static bool CheckExportFile()
         {
             const string directoryNotExistMessage = "The path \"{0}\" to the export file doesn't exist!";
-            const string desctinationFileErrorMessage = "The given export path\\file \"{0}\" is not valid!";
+            const string destinationFileErrorMessage = "The given export path\\file \"{0}\" is not valid!";
             const string fileIsInUseMessage = "The export file \"{0}\" is in use!";
             const string invalidCharMessage = "Not permitted char({1}) in export file \"{0}\"!";
 
@@ -1203,7 +1202,7 @@ namespace taldario.Images2PDF
             }
             catch (ArgumentException)
             {
-                Status(null, new ProgressEventArgs(-2, 0, String.Format(desctinationFileErrorMessage, exportFile)));
+                Status(null, new ProgressEventArgs(-2, 0, String.Format(destinationFileErrorMessage, exportFile)));
 
                 return false;
             }
@@ -1320,7 +1319,7 @@ namespace taldario.Images2PDF
         {
             const string addImageMessage = "Found image \"{0}\"";
             const string imageNotFoundMessage = "Image {0} from Images2PDF list {1} doesn't exist anymore!";
-            const string addImage = "Found image \"{0}\" ({1})";
+            const string addFrameMessage = "Found image \"{0}\" ({1})";
 
             List<taldario.Images2PDF.Image> imageList = new List<taldario.Images2PDF.Image>();
 
@@ -1351,7 +1350,7 @@ namespace taldario.Images2PDF
                             imageList.Add(NewImage(importFile, images2PDFSettingsData, frameIndex, framesCount, width, height));
 
                             if (framesCount > 1)
-                                Status(null, new ProgressEventArgs(0, 0, String.Format(addImage, importFile, frameIndex + 1)));
+                                Status(null, new ProgressEventArgs(0, 0, String.Format(addFrameMessage, importFile, frameIndex + 1)));
                             else
                                 Status(null, new ProgressEventArgs(0, 0, String.Format(addImageMessage, importFile)));
 
@@ -1401,7 +1400,7 @@ namespace taldario.Images2PDF
                                     imageList.Add(image);
 
                                     if (image.framesCount > 1)
-                                        Status(null, new ProgressEventArgs(0, 0, String.Format(addImage, image.fileName, image.frameIndex + 1)));
+                                        Status(null, new ProgressEventArgs(0, 0, String.Format(addFrameMessage, image.fileName, image.frameIndex + 1)));
                                     else
                                         Status(null, new ProgressEventArgs(0, 0, String.Format(addImageMessage, image.fileName)));
 
@@ -1451,7 +1450,7 @@ namespace taldario.Images2PDF
                             imageList.Add(NewImage(file, images2PDFSettingsData, frameIndex, framesCount, width, height));
 
                             if (framesCount > 1)
-                                Status(null, new ProgressEventArgs(0, 0, String.Format(addImage, file, frameIndex + 1)));
+                                Status(null, new ProgressEventArgs(0, 0, String.Format(addFrameMessage, file, frameIndex + 1)));
                             else
                                 Status(null, new ProgressEventArgs(0, 0, String.Format(addImageMessage, file)));
 
