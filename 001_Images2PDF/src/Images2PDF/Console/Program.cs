@@ -91,21 +91,21 @@ namespace Images2PDF.Console
                         break;
                     }
 
-                    int x;
+                    int percentage;
                     // A percentage is computed only when MaxSteps is positive, to avoid a division
                     // by zero. For example, step 3 of 12 gives (int)(0.25 * 100) = 25, so the line
                     // starts with "25%: ".
                     if (e.MaxSteps > 0)
-                        x = (int)((double)e.CurrentStep / (double)e.MaxSteps * 100);
+                        percentage = (int)((double)e.CurrentStep / e.MaxSteps * 100);
                     else
-                        x = 0;
+                        percentage = 0;
 
                     // Step 0 with MaxSteps 0 is used for messages such as "Found image", which are
                     // printed without a percentage.
                     if (e.CurrentStep == 0 && e.MaxSteps == 0)
                         System.Console.Write(e.Description);
                     else
-                        System.Console.Write(x + "%: " + e.Description);
+                        System.Console.Write(percentage + "%: " + e.Description);
 
                     // At level 2, or when output is redirected, each message gets its own line. At
                     // level 1 on a console the line stays open so the next message can overwrite
@@ -1120,7 +1120,7 @@ namespace Images2PDF.Console
         {
             string strSettingsFileDoesntExist = "The settings file \"{0}\" doesn't exist!";
             string strNotvalidPathFile = "The given path\\file \"{0}\" is not valid!";
-            string strRightUseOfState = "Only 1 settings file \"{0}\" is permitted!";
+            string strOnlyOneSettingsFile = "Only 1 settings file \"{0}\" is permitted!";
 
             try
             {
@@ -1139,11 +1139,11 @@ namespace Images2PDF.Console
                 }
 
 
-                // Check if only 1 file of state has been passed.
+                // Check if only 1 settings file has been passed.
                 if (files.Length > 1)
                 {
                     Status(null, new ProgressEventArgs(-2, 0,
-                        string.Format(strRightUseOfState, settingsFile)));
+                        string.Format(strOnlyOneSettingsFile, settingsFile)));
 
                     return false;
                 }
@@ -1355,7 +1355,7 @@ namespace Images2PDF.Console
         /// <param name="args">The parameters</param>
         static void Main(string[] args)
         {
-            string def_use_help = "Use the parameter /? for more information.";
+            string strUseHelp = "Use the parameter /? for more information.";
 
 
             // Redirection is detected before any parameter parsing because Status already uses
@@ -1387,7 +1387,7 @@ namespace Images2PDF.Console
             // No files has been passed.
             if (args.Length == 0)
             {
-                Status(null, new ProgressEventArgs(-2, 0, def_use_help));
+                Status(null, new ProgressEventArgs(-2, 0, strUseHelp));
 
                 return;
             }
@@ -1488,8 +1488,8 @@ namespace Images2PDF.Console
                     {
                         // The rate is the export size divided by the import size. For example,
                         // 2,000,000 bytes of images written into a 500,000-byte PDF gives 25.00%.
-                        double compressRate = (double)(convert.exportFileSize) /
-                         (double)(convert.importFilesSize);
+                        double compressRate = (double)convert.exportFileSize /
+                         convert.importFilesSize;
 
                         Status(null, new ProgressEventArgs(-3, 0,
                             string.Format(strCompressRate, compressRate)));
