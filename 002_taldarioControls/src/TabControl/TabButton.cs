@@ -75,10 +75,10 @@ namespace taldario.Controls.TabControl
             // flips. Setting the current value again fires nothing.
             set
             {
-                bool b = isSelected;
+                bool wasSelected = isSelected;
                 isSelected = value;
                 Invalidate();
-                if ((b != value) && (SelectedChanged != null))
+                if ((wasSelected != value) && (SelectedChanged != null))
                 {
                     SelectedChanged(this, new EventArgs());
                 }
@@ -183,10 +183,10 @@ namespace taldario.Controls.TabControl
             {
                 // Semi-transparent red (alpha 160) over columns 0 and 1 marks a hovered or
                 // selected tab.
-                using (Pen myPenGreen = new Pen(Color.FromArgb(160, 208, 0, 0)))
+                using (Pen myPenRed = new Pen(Color.FromArgb(160, 208, 0, 0)))
                 {
-                    e.Graphics.DrawLine(myPenGreen, 0, 1, 0, Height - 2); //Side line on the left
-                    e.Graphics.DrawLine(myPenGreen, 1, 0, 1, Height - 1); //Side line on the left (2)
+                    e.Graphics.DrawLine(myPenRed, 0, 1, 0, Height - 2); //Side line on the left
+                    e.Graphics.DrawLine(myPenRed, 1, 0, 1, Height - 1); //Side line on the left (2)
                 }
             }
 
