@@ -251,7 +251,7 @@ namespace taldario.Images2PDF
                 ImageCodecInfo jpegCodec = Array.Find(ImageCodecInfo.GetImageEncoders(), codec => codec.FormatID == ImageFormat.Jpeg.Guid);
 
                 EncoderParameters parameters = new EncoderParameters(1);
-                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)pdfSettings.jpegQualityFactor);
+                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, pdfSettings.jpegQualityFactor);
 
                 MemoryStream stream = new MemoryStream();
                 bitmap.Save(stream, jpegCodec, parameters);
